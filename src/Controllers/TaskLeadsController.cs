@@ -1,4 +1,5 @@
 using Dominio;
+using Microsoft.EntityFrameworkCore;
 using RepositorioEF;
 using System;
 using System.Linq;

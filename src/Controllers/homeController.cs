@@ -1,4 +1,5 @@
 using Dominio;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using RepositorioEF;
 using System;

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Dominio
+{
+    public class tb_ContatoPopupBlog
+    {
+        [Key]
+        public int ContatoPopupBlogID { get; set; }
+        public string Nome { get; set; }
+        public string Email { get; set; }
+        public string NomeConversao { get; set; }
+        public DateTime DataCriacao { get; set; }
+    }
+}

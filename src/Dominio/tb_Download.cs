@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Dominio
+{
+    public class tb_Download
+    {
+        [Key]
+        public int DownloadID { get; set; }
+        public string Nome { get; set; }
+        public string Diretorio { get; set; }
+        public DateTime DataCriacao { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Dominio
+{
+    public class tb_EmailTemplate
+    {
+        [Key]
+        public int EmailTemplateID { get; set; }
+        public string Nome { get; set; }
+        public int? TopoDownloadID { get; set; }
+        public int? RodapeDownloadID { get; set; }
+    }
+}

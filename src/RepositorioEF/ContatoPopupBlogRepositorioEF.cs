@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class ContatoPopupBlogRepositorioEF : RepositorioBase<tb_ContatoPopupBlog>
+    {
+    }
+}

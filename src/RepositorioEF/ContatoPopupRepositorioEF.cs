@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class ContatoPopupRepositorioEF : RepositorioBase<tb_ContatoPopup>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class EmailTemplateRepositorioEF : RepositorioBase<tb_EmailTemplate>
+    {
+    }
+}

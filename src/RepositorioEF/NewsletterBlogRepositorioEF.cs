@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class NewsletterBlogRepositorioEF : RepositorioBase<tb_NewsletterBlog>
+    {
+    }
+}

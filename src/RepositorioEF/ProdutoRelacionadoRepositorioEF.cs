@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class ProdutoRelacionadoRepositorioEF : RepositorioBase<tb_ProdutoRelacionado>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class RastreamentoRepositorioEF : RepositorioBase<tb_Rastreamento>
+    {
+    }
+}

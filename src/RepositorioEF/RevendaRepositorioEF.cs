@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class RevendaRepositorioEF : RepositorioBase<tb_Revenda>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class SacRepositorioEF : RepositorioBase<tb_Sac>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Dominio;
+
+namespace RepositorioEF
+{
+    public class UsuarioTipoRepositorioEF : RepositorioBase<tb_UsuarioTipo>
+    {
+    }
+}

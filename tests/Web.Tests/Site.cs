@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Npgsql;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Web.Tests
+{
+    // Um navegador: cookies, o token antiforgery do formulário e o login no CMS.
+    public class Site
+    {
+        public const string Url = "http://127.0.0.1:8080";
+        const string Banco = "Host=127.0.0.1;Port=5432;Database=site;Username=site;Password=site";
+        readonly HttpClient http;
+
+        public Site()
+        {
+            http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false })
+            { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(3) };
+        }
+
+        public static string Unico(string prefixo) { return prefixo + Guid.NewGuid().ToString("N").Substring(0, 8); }
+
+        public HttpResponseMessage Get(string url) { return http.GetAsync(url).Result; }
+
+        public string Texto(string url) { return Ler(Get(url)); }
+
+        public static string Ler(HttpResponseMessage resposta) { return WebUtility.HtmlDecode(resposta.Content.ReadAsStringAsync().Result); }
+
+        public HttpResponseMessage Post(string url, params string[] campos)
+        {
+            var pares = new List<KeyValuePair<string, string>>();
+            for (int i = 0; i < campos.Length; i += 2) pares.Add(new KeyValuePair<string, string>(campos[i], campos[i + 1]));
+            return http.PostAsync(url, new FormUrlEncodedContent(pares)).Result;
+        }
+
+        // POST de um formulário com [ValidateAntiForgeryToken]: o token vem primeiro, como no formulário
+        public HttpResponseMessage Formulario(string pagina, string url, params string[] campos)
+        {
+            return Post(url, new[] { "__RequestVerificationToken", Token(pagina) }.Concat(campos).ToArray());
+        }
+
+        public HttpResponseMessage Upload(string pagina, string url, string[] campos, params string[] arquivos)
+        {
+            var conteudo = new MultipartFormDataContent { { new StringContent(Token(pagina)), "__RequestVerificationToken" } };
+            for (int i = 0; i < campos.Length; i += 2) conteudo.Add(new StringContent(campos[i + 1]), campos[i]);
+            foreach (var nome in arquivos)
+                conteudo.Add(new ByteArrayContent(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), nome, nome + ".png");
+            return http.PostAsync(url, conteudo).Result;
+        }
+
+        string Token(string pagina)
+        {
+            return Regex.Match(Texto(pagina), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        }
+
+        public static string Destino(HttpResponseMessage resposta)
+        {
+            return resposta.Headers.Location == null ? null : resposta.Headers.Location.OriginalString.Replace(Url, "");
+        }
+
+        public Site Entrar(string login = "admin", string senha = "admin123")
+        {
+            Assert.Equal("/CMS/Produto/Lista", Destino(Post("/CMS/Login/LogIn", "Login", login, "PasswordHash", senha)));
+            return this;
+        }
+
+        public static object Sql(string sql, params object[] valores)
+        {
+            using (var conexao = new NpgsqlConnection(Banco))
+            {
+                conexao.Open();
+                var comando = new NpgsqlCommand(sql, conexao);
+                for (int i = 0; i < valores.Length; i++) comando.Parameters.AddWithValue("p" + i, valores[i]);
+                return comando.ExecuteScalar();
+            }
+        }
+
+        // A mensagem que o servidor SMTP guardou para este destinatário
+        public static string Email(string para)
+        {
+            var pasta = Path.Combine(Raiz, "run", "mail", "new");
+            for (int i = 0; i < 50; i++, Thread.Sleep(100))
+            {
+                var arquivo = Directory.Exists(pasta) ? Directory.GetFiles(pasta).FirstOrDefault(f => File.ReadAllText(f).Contains(para)) : null;
+                if (arquivo != null) return File.ReadAllText(arquivo);
+            }
+            return null;
+        }
+
+        static string Raiz
+        {
+            get
+            {
+                var pasta = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(pasta, "start.sh"))) pasta = Path.GetDirectoryName(pasta);
+                return pasta;
+            }
+        }
+    }
+}
