@@ -55,7 +55,7 @@ namespace Web.Areas.CMS.Controllers
                         ID = produto.ProdutoID.ToString(),
                         Tipo = "produto",
                         Grupo = "Produto",
-                        Url = "/" + produto.tb_Categoria.SEUrl + produto.SEUrl,
+                        Url = "/" + produto.tb_Categoria.SEUrl + "/" + produto.SEUrl,
                         Portugues = "-"
                     });
             }
@@ -79,7 +79,7 @@ namespace Web.Areas.CMS.Controllers
                         {
                             foreach (var item in Directory.GetDirectories(pasta))
                             {
-                                var nome = item.Split('\\').Last();
+                                var nome = Path.GetFileName(item);
 
                                 if (!string.IsNullOrEmpty(nome))
                                 {
@@ -120,7 +120,7 @@ namespace Web.Areas.CMS.Controllers
                     if (retorno)
                     {
                         string diretorio = Path.Combine(Server.MapPath("~/"), catitem.SEUrl);
-                        string path = diretorio + "\\index.html";
+                        string path = Path.Combine(diretorio, "index.html");
                         retorno = System.IO.File.Exists(path);
                     }
                 }
@@ -132,7 +132,7 @@ namespace Web.Areas.CMS.Controllers
                     if (retorno)
                     {
                         string diretorio = Path.Combine(Server.MapPath("~/" + produto.tb_Categoria.SEUrl), produto.SEUrl);
-                        string path = diretorio + "\\index.html";
+                        string path = Path.Combine(diretorio, "index.html");
                         retorno = System.IO.File.Exists(path);
                     }
                 }
