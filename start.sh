@@ -3,7 +3,7 @@
 set -e
 raiz=$(cd "$(dirname "$0")" && pwd)
 run="$raiz/run"
-mkdir -p "$run/tmp" "$run/mail"
+mkdir -p "$run/tmp" "$run/mail/tmp" "$run/mail/new" "$run/mail/cur"
 
 dotnet build "$raiz/src/Web.csproj" -nologo -v q
 

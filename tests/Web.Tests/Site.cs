@@ -72,6 +72,27 @@ namespace Web.Tests
             return this;
         }
 
+        // Todos os campos do primeiro formulário da página, com os valores trocados
+        public HttpResponseMessage Reenviar(string pagina, string url, params string[] trocas)
+        {
+            var campos = Regex.Matches(Texto(pagina), "<input [^>]*name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"").Select(m => new[] { m.Groups[1].Value, m.Groups[2].Value }).ToList();
+            for (int i = 0; i < trocas.Length; i += 2) campos.RemoveAll(c => c[0] == trocas[i]);
+            return Post(url, campos.SelectMany(c => c).Concat(trocas).ToArray());
+        }
+
+        // A conta de envio do servidor SMTP local, a que envia por todos os tipos de e-mail
+        public int ContaSmtp()
+        {
+            var id = Sql("SELECT min(emailenvioid) FROM tb_emailenvio WHERE host = '127.0.0.1' AND porta = 2525");
+            if (id is DBNull)
+            {
+                Formulario("/CMS/EmailEnvio/Cadastro", "/CMS/EmailEnvio/Cadastro", "EmailEnvioID", "0", "Email", "site@site.local", "Host", "127.0.0.1", "Porta", "2525", "Usuario", "", "Senha", "", "SSL", "false");
+                id = Sql("SELECT min(emailenvioid) FROM tb_emailenvio WHERE host = '127.0.0.1' AND porta = 2525");
+            }
+            Sql("UPDATE tb_emailtipo SET emailenvioid = @p0", id);
+            return (int)id;
+        }
+
         public static object Sql(string sql, params object[] valores)
         {
             using (var conexao = new NpgsqlConnection(Banco))
@@ -90,7 +111,9 @@ namespace Web.Tests
             for (int i = 0; i < 50; i++, Thread.Sleep(100))
             {
                 var arquivo = Directory.Exists(pasta) ? Directory.GetFiles(pasta).FirstOrDefault(f => File.ReadAllText(f).Contains(para)) : null;
-                if (arquivo != null) return File.ReadAllText(arquivo);
+                if (arquivo == null) continue;
+                var partes = File.ReadAllText(arquivo).Split("\n\n", 2);
+                return partes[0].Contains("base64") ? partes[0] + "\n\n" + System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(partes[1])) : partes[0] + "\n\n" + partes[1];
             }
             return null;
         }

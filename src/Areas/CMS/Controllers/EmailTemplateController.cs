@@ -92,8 +92,8 @@ namespace Web.Areas.CMS.Controllers
                     bloRodapeThumbIdUp = (int) EmailTemplate.RodapeDownloadID;
                 }
 
-                EmailTemplate.TopoDownloadID = bloTopoThumbIdUp;
-                EmailTemplate.RodapeDownloadID = bloRodapeThumbIdUp;
+                EmailTemplate.TopoDownloadID = bloTopoThumbIdUp > 0 ? bloTopoThumbIdUp : (int?)null;
+                EmailTemplate.RodapeDownloadID = bloRodapeThumbIdUp > 0 ? bloRodapeThumbIdUp : (int?)null;
 
                 if (EmailTemplate.EmailTemplateID == 0)
                 {
