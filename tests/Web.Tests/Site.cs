@@ -75,7 +75,7 @@ namespace Web.Tests
         // Todos os campos do primeiro formulário da página, com os valores trocados
         public HttpResponseMessage Reenviar(string pagina, string url, params string[] trocas)
         {
-            var campos = Regex.Matches(Texto(pagina), "<input [^>]*name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"").Select(m => new[] { m.Groups[1].Value, m.Groups[2].Value }).ToList();
+            var campos = Regex.Matches(Texto(pagina), "<input [^>]*name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"").Where(m => !m.Value.Contains("checkbox") || m.Value.Contains("checked")).Select(m => new[] { m.Groups[1].Value, m.Groups[2].Value }).ToList();
             for (int i = 0; i < trocas.Length; i += 2) campos.RemoveAll(c => c[0] == trocas[i]);
             return Post(url, campos.SelectMany(c => c).Concat(trocas).ToArray());
         }
