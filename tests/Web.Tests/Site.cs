@@ -104,17 +104,17 @@ namespace Web.Tests
             }
         }
 
-        // A mensagem que o servidor SMTP guardou para este destinatário
-        public static string Email(string para)
+        // A mensagem que o servidor SMTP guardou com todos estes textos (o corpo já decodificado)
+        public static string Email(params string[] textos)
         {
             var pasta = Path.Combine(Raiz, "run", "mail", "new");
             for (int i = 0; i < 50; i++, Thread.Sleep(100))
-            {
-                var arquivo = Directory.Exists(pasta) ? Directory.GetFiles(pasta).FirstOrDefault(f => File.ReadAllText(f).Contains(para)) : null;
-                if (arquivo == null) continue;
-                var partes = File.ReadAllText(arquivo).Split("\n\n", 2);
-                return partes[0].Contains("base64") ? partes[0] + "\n\n" + System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(partes[1])) : partes[0] + "\n\n" + partes[1];
-            }
+                foreach (var arquivo in Directory.GetFiles(pasta))
+                {
+                    var partes = File.ReadAllText(arquivo).Split("\n\n", 2);
+                    var texto = partes[0] + "\n\n" + (partes[0].Contains("base64") ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(partes[1])) : partes[1]);
+                    if (textos.All(texto.Contains)) return texto;
+                }
             return null;
         }
 
