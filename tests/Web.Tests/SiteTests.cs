@@ -57,8 +57,8 @@ namespace Web.Tests
             Assert.Equal(id, Site.Sql("SELECT popupcontatoid FROM tb_rastreamento WHERE guid = @p0::uuid AND email = @p1", guid, email));
             Assert.NotNull(Site.Email("To: " + recebedor, "Pop-Up de Lead", email));
 
-            Chamar("/home/GravaPopup", "nome", "Lead", "email", email, "telefone", "1199", "empresa", "ACME", "guid", guid, "idRetorno", id.ToString());
-            Assert.Equal("ACME", Site.Sql("SELECT empresa FROM tb_contatopopup WHERE contatopopupid = @p0 AND telefone = '1199'", id));
+            Assert.Equal("\"deu=0\"", Chamar("/home/GravaPopup", "email", email, "telefone", "1199", "empresa", "ACME", "guid", guid, "idRetorno", id.ToString()));
+            Assert.Equal("ACME", Site.Sql("SELECT string_agg(empresa, ',') FROM tb_contatopopup WHERE email = @p0 AND telefone = '1199'", email));
             Assert.NotNull(Site.Email("To: " + recebedor, "Telefone: 1199", email));
         }
 
