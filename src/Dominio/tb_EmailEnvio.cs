@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Dominio
 {
@@ -13,6 +14,7 @@ namespace Dominio
         public string Usuario { get; set; }
         public string Senha { get; set; }
         public bool SSL { get; set; }
+        [ForeignKey("EmailEnvioID")]
         public ICollection<tb_EmailTipo> tb_EmailTipo { get; set; }
     }
 }

@@ -14,8 +14,8 @@ namespace RepositorioEF
 
         public List<tb_EmailRecebimento> EmailsRecebimentoSend(int tipo, out ConfigEmailType config)
         {
-            // a conta que envia por este tipo vem primeiro
-            var envio = contexto.EmailEnvio.OrderByDescending(x => x.tb_EmailTipo.Any(y => y.EmailTipoID == tipo)).FirstOrDefault();
+            // a conta que envia por este tipo vem primeiro; sem ela, a primeira conta
+            var envio = contexto.EmailEnvio.OrderByDescending(x => x.tb_EmailTipo.Any(y => y.EmailTipoID == tipo)).ThenBy(x => x.EmailEnvioID).FirstOrDefault();
             config = EmailEnvioRepositorioEF.DadosSmtp(envio);
             return contexto.EmailRecebimento.Where(x => x.EmailTipoID == tipo).ToList();
         }

@@ -83,6 +83,23 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void RevendaSaiDaContaDoTipo()
+        {
+            var revenda = Recebedor("3");
+            var cms = new Site().Entrar();
+            var conta = Site.Unico("conta3") + "@site.local";
+            cms.Formulario("/CMS/EmailEnvio/Cadastro", "/CMS/EmailEnvio/Cadastro", "EmailEnvioID", "0", "Email", conta, "Host", "127.0.0.1", "Porta", "2525", "Usuario", "", "Senha", "", "SSL", "false");
+            Site.Sql("UPDATE tb_emailtipo SET emailenvioid = (SELECT emailenvioid FROM tb_emailenvio WHERE email = @p0) WHERE emailtipoid = 3", conta);
+            var mensagem = Site.Unico("tipo3");
+            try
+            {
+                Assert.Equal(Json("deu"), Chamar("/home/Revenda", "nome", "R", "email", "r@teste.local", "telefone", "1", "cnpj", "1", "mensagem", mensagem, "GuidH", Guid.NewGuid().ToString()));
+                Assert.NotNull(Site.Email("From: " + conta, "To: " + revenda, mensagem));
+            }
+            finally { cms.ContaSmtp(); }
+        }
+
+        [Fact]
         public void BlogContatoLeituraENewsletter()
         {
             var email = Site.Unico("blog") + "@teste.local";
