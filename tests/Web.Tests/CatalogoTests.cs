@@ -44,7 +44,7 @@ namespace Web.Tests
             Assert.Contains("value=\"" + nome.ToUpper() + "\"", lista);
             Assert.DoesNotContain(nome, Site.Ler(site.Post("/CMS/Categoria/Lista", "Nome", nome, "Publicado", "true")).Replace("value=\"" + nome, ""));
 
-            site.Get("/CMS/Categoria/Excluir/" + id);
+            site.Formulario("/CMS/Categoria/Lista", "/CMS/Categoria/Excluir/" + id);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_categoria WHERE categoriaid = @p0", id));
             Assert.Equal("Deletou", Site.Sql("SELECT acao FROM tb_log WHERE objeto = @p0 ORDER BY logid DESC LIMIT 1", "tb_Categoria " + id));
         }
@@ -72,7 +72,7 @@ namespace Web.Tests
             Assert.DoesNotContain(nome + "<", Site.Ler(site.Post("/CMS/Produto/Lista", "Nome", nome, "CategoriaID", "", "Publicado", "true")));
             Assert.Equal(5, Site.Sql("SELECT ordem FROM tb_produto WHERE produtoid = @p0 AND NOT publicado", criado.Id));
 
-            site.Get("/CMS/Produto/Excluir/" + criado.Id);
+            site.Formulario("/CMS/Produto/Lista", "/CMS/Produto/Excluir/" + criado.Id);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_produto WHERE produtoid = @p0", criado.Id));
         }
 
@@ -90,13 +90,13 @@ namespace Web.Tests
             Assert.Contains("O campo Imagem é obrigatório.", site.Texto(Site.Destino(site.Upload(pagina, "/CMS/Produto/AdicionarImagem", new[] { "ProdutoID", produto.Id.ToString(), "Ordem", "1" }))));
             Assert.Equal("\"true\"", site.Texto("/CMS/Produto/AlterarOrdemImagem?produtoImagemID=" + imagem + "&produtoID=" + produto.Id + "&ordem=4"));
             Assert.Equal(4, Site.Sql("SELECT ordem FROM tb_produtoimagem WHERE produtoimagemid = @p0", imagem));
-            site.Get("/CMS/Produto/ExcluirImagem/" + imagem + "?produtoID=" + produto.Id);
+            site.Formulario(pagina, "/CMS/Produto/ExcluirImagem/" + imagem + "?produtoID=" + produto.Id);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_produtoimagem WHERE produtoimagemid = @p0", imagem));
 
             site.Formulario(pagina, "/CMS/Produto/AdicionarProdutoRelacionado", "ProdutoID", produto.Id.ToString(), "RelacaoProdutoID", outro.Id.ToString());
             Assert.Contains("Produto já relacionado", site.Texto(Site.Destino(site.Formulario(pagina, "/CMS/Produto/AdicionarProdutoRelacionado", "ProdutoID", produto.Id.ToString(), "RelacaoProdutoID", outro.Id.ToString()))));
             var relacao = (int)Site.Sql("SELECT produtorelacionadoid FROM tb_produtorelacionado WHERE produtoid = @p0 AND relacaoprodutoid = @p1", produto.Id, outro.Id);
-            site.Get("/CMS/Produto/ExcluirProdutoRelacionado/" + relacao + "?produtoID=" + produto.Id);
+            site.Formulario(pagina, "/CMS/Produto/ExcluirProdutoRelacionado/" + relacao + "?produtoID=" + produto.Id);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_produtorelacionado WHERE produtorelacionadoid = @p0", relacao));
         }
 

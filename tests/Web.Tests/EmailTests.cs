@@ -31,8 +31,8 @@ namespace Web.Tests
             int quebrada = Conta(Site.Unico("quebrada") + "@site.local", "2");
             Assert.Equal("\"Falha ao enviar o e-mail!\"", Site.Ler(site.Post("/CMS/EmailEnvio/TesteEmailEnvio", "EmailIdFrom", quebrada.ToString(), "EmailTo", para, "Mensagem", "x")));
 
-            site.Get("/CMS/EmailEnvio/Excluir/" + id);
-            site.Get("/CMS/EmailEnvio/Excluir/" + quebrada);
+            site.Formulario("/CMS/EmailEnvio/Lista", "/CMS/EmailEnvio/Excluir/" + id);
+            site.Formulario("/CMS/EmailEnvio/Lista", "/CMS/EmailEnvio/Excluir/" + quebrada);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_emailenvio WHERE emailenvioid IN (@p0, @p1)", id, quebrada));
         }
 
@@ -51,7 +51,7 @@ namespace Web.Tests
             Assert.Equal("\"E-mail enviado com sucesso!\"", Site.Ler(site.Post("/CMS/EmailRecebimento/TesteEmailRecebimento", "EmailIdFrom", conta.ToString(), "EmailTo", email, "Mensagem", "chegou")));
             Assert.Contains("Subject: Teste de recebimento", Site.Email(email));
 
-            site.Get("/CMS/EmailRecebimento/Excluir/" + id);
+            site.Formulario("/CMS/EmailRecebimento/Lista", "/CMS/EmailRecebimento/Excluir/" + id);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_emailrecebimento WHERE emailrecebimentoid = @p0", id));
         }
 
@@ -79,7 +79,7 @@ namespace Web.Tests
             var vazio = Site.Sql("SELECT emailtemplateid FROM tb_emailtemplate WHERE nome = @p0", nome + "vazio").ToString();
             Assert.Equal("\",\"", Site.Ler(site.Post("/CMS/EmailTemplate/PreviewEmail", "EmailTemplateID", vazio)));
 
-            site.Get("/CMS/EmailTemplate/Excluir/" + vazio);
+            site.Formulario("/CMS/EmailTemplate/Lista", "/CMS/EmailTemplate/Excluir/" + vazio);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_emailtemplate WHERE emailtemplateid = @p0", int.Parse(vazio)));
         }
     }

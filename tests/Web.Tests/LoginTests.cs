@@ -17,6 +17,18 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void SemLoginOCmsNaoMudaNada()
+        {
+            var visitante = new Site();
+            Assert.Equal("/CMS", Site.Destino(visitante.Get("/CMS/Usuarios/Cadastro/1")));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, visitante.Get("/CMS/Categoria/Excluir/0").StatusCode);
+            Assert.Equal("\"false\"", visitante.Texto("/CMS/Paginas/SetIdioma?idioma=pt&limpar=true"));
+            Assert.Equal("\"false\"", Site.Ler(visitante.Post("/CMS/MinhaConta/AlterarSenha", "id", "1", "senhaAtual", "admin123", "senhaNova", "x", "senhaConfirmacao", "y")));
+            Assert.Equal("\"Falha ao atualizar a ordem da categoria!\"", Site.Ler(visitante.Post("/CMS/Categoria/AlterarOrdemLista", "categoriaID", "1", "ordem", "9")));
+            Assert.Equal("\"Falha ao enviar o e-mail!\"", Site.Ler(visitante.Post("/CMS/EmailEnvio/TesteEmailEnvio", "EmailIdFrom", "1", "EmailTo", "x@teste.local", "Mensagem", "x")));
+        }
+
+        [Fact]
         public void SenhaErradaMostraMensagemEGravaLog()
         {
             var login = Site.Unico("x");

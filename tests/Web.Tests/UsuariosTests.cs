@@ -32,6 +32,8 @@ namespace Web.Tests
 
             Assert.Equal("/CMS/Usuarios/Lista", Site.Destino(site.Reenviar("/CMS/Usuarios/Cadastro/" + id, "/CMS/Usuarios/Cadastro/" + id, "Nome", "Outro " + login)));
             new Site().Entrar(login, "segredo1");
+            site.Reenviar("/CMS/Usuarios/Cadastro/" + id, "/CMS/Usuarios/Cadastro/" + id, "PasswordHash", "trocada1");
+            new Site().Entrar(login, "trocada1");
 
             string hoje = DateTime.Today.ToString("yyyy-MM-dd"), amanha = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), ontem = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
             Func<string, string, string> lista = (p1, p2) => Site.Ler(site.Post("/CMS/Usuarios/Lista", "Periodo1", p1, "Periodo2", p2, "Nome", "OUTRO", "Email", login + "@", "Login", login));
@@ -41,7 +43,7 @@ namespace Web.Tests
             Assert.DoesNotContain("Outro " + login + "</td>", lista(amanha, ""));
             Assert.DoesNotContain("Outro " + login + "</td>", lista("", ontem));
 
-            site.Get("/CMS/Usuarios/Excluir/" + id);
+            site.Formulario("/CMS/Usuarios/Lista", "/CMS/Usuarios/Excluir/" + id);
             Assert.Null(Site.Sql("SELECT 1 FROM tb_usuario WHERE usuarioid = @p0", id));
         }
 

@@ -54,6 +54,9 @@ namespace Web.Areas.CMS.Controllers
         }
         public ActionResult Cadastro(string id)
         {
+            if (SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             if (!string.IsNullOrEmpty(id))
             {
                 //Editar dados
@@ -76,6 +79,9 @@ namespace Web.Areas.CMS.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Cadastro(tb_Categoria item)
         {
+            if (SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             if (ModelState.IsValid)
             {
                 if (item.CategoriaID == 0)
@@ -95,8 +101,13 @@ namespace Web.Areas.CMS.Controllers
                 return View(item);
             }
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Excluir(string id)
         {
+            if (SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             tb_Categoria deleteCategoria = appCategoria.ListarPorId(id);
             appCategoria.Excluir(deleteCategoria);
             appLog.GerarLog("Deletou", deleteCategoria, SessionPersister.Account.UsuarioID);
@@ -106,7 +117,7 @@ namespace Web.Areas.CMS.Controllers
         public JsonResult AlterarOrdemLista(int categoriaID, int ordem)
         {
             bool bloResult = false;
-            if (categoriaID > 0 && ordem > 0)
+            if (SessionPersister.Account != null && categoriaID > 0 && ordem > 0)
             {
                 tb_Categoria obj = appCategoria.ListarPorId(categoriaID.ToString());
                 if (obj.Ordem != ordem)
@@ -124,7 +135,7 @@ namespace Web.Areas.CMS.Controllers
         public JsonResult AlterarPublicadoLista(int categoriaID, bool publicado)
         {
             bool bloResult = false;
-            if (categoriaID > 0)
+            if (SessionPersister.Account != null && categoriaID > 0)
             {
                 tb_Categoria obj = appCategoria.ListarPorId(categoriaID.ToString());
                 obj.Publicado = publicado;

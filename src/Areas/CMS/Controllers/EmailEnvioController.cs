@@ -73,8 +73,13 @@ namespace Web.Areas.CMS.Controllers
                 return View(emailEnvio);
             }
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Excluir(string id)
         {
+            if (SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             tb_EmailEnvio deleteEmailEnvio = appEmailEnvio.ListarPorId(id);
             appEmailEnvio.Excluir(deleteEmailEnvio);
             appLog.GerarLog("Deletou", deleteEmailEnvio, SessionPersister.Account.UsuarioID);
@@ -87,7 +92,7 @@ namespace Web.Areas.CMS.Controllers
             ConfigEmailType configEmailType = appEmailEnvio.RetornaDadosSmtpId(EmailIdFrom);
 
             // Envia email
-            bool bloResult = Library.SendMail(configEmailType, configEmailType.Email, EmailTo, null, null, "Teste de envio", Mensagem, null, false);
+            bool bloResult = SessionPersister.Account != null && Library.SendMail(configEmailType, configEmailType.Email, EmailTo, null, null, "Teste de envio", Mensagem, null, false);
 
             // finaliza Retorno de Email
             return Json(bloResult ? "E-mail enviado com sucesso!" : "Falha ao enviar o e-mail!", JsonRequestBehavior.AllowGet);

@@ -99,8 +99,13 @@ namespace Web.Areas.CMS.Controllers
                 return View(emailRecebimento);
             }
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Excluir(string id)
         {
+            if (SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             tb_EmailRecebimento deleteEmailRecebimento = appEmailRecebimento.ListarPorId(id);
             appEmailRecebimento.Excluir(deleteEmailRecebimento);
             appLog.GerarLog("Deletou", deleteEmailRecebimento, SessionPersister.Account.UsuarioID);
@@ -116,7 +121,7 @@ namespace Web.Areas.CMS.Controllers
             ConfigEmailType configEmailType = appEmailEnvio.RetornaDadosSmtpId(EmailIdFrom);
 
             // Envia email
-            bool bloResult = Library.SendMail(configEmailType, configEmailType.Email, EmailTo, null, null, "Teste de recebimento", Mensagem, null, false);
+            bool bloResult = SessionPersister.Account != null && Library.SendMail(configEmailType, configEmailType.Email, EmailTo, null, null, "Teste de recebimento", Mensagem, null, false);
 
             // finaliza Retorno de Email
             return Json(bloResult ? "E-mail enviado com sucesso!" : "Falha ao enviar o e-mail!", JsonRequestBehavior.AllowGet);

@@ -107,11 +107,16 @@ namespace Web.Areas.CMS.Controllers
             }
             else
             {
-                return View();
+                return View(EmailTemplate);
             }
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Excluir(string id)
         {
+            if (SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             tb_EmailTemplate deleteEmailTemplate = appEmailTemplate.ListarPorId(id);
             appEmailTemplate.Excluir(deleteEmailTemplate);
             return RedirectToAction("Lista");
@@ -126,7 +131,7 @@ namespace Web.Areas.CMS.Controllers
             configEmailType.EmailTemplateID = EmailTemplateID;
 
             // Envia email
-            bool bloResult = Library.SendMail(configEmailType, configEmailType.Email, EmailTo, null, null, "Teste de envio - Template", Mensagem, null, false);
+            bool bloResult = SessionPersister.Account != null && Library.SendMail(configEmailType, configEmailType.Email, EmailTo, null, null, "Teste de envio - Template", Mensagem, null, false);
 
             // finaliza Retorno de Email
             return Json(bloResult ? "E-mail enviado com sucesso!" : "Falha ao enviar o e-mail!", JsonRequestBehavior.AllowGet);
@@ -159,6 +164,7 @@ namespace Web.Areas.CMS.Controllers
             }
 
             outStr = outStr.Replace("http://", "http:///");
+            outStr = outStr.Replace("https://", "https:///");
             outStr = outStr.Replace("//", "/");
             return Json(outStr, JsonRequestBehavior.AllowGet);
         }

@@ -38,6 +38,9 @@ namespace Web.Areas.CMS.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Index(tb_Usuario usuario)
         {
+            if (SessionPersister.Account == null || usuario.UsuarioID != SessionPersister.Account.UsuarioID)
+                return Redirect("/CMS");
+
             if (ModelState.IsValid)
             {
 
@@ -82,7 +85,7 @@ namespace Web.Areas.CMS.Controllers
             if (!string.IsNullOrEmpty(id))
             {
 
-                System.Guid guid = new System.Guid(id.Split('=')[1]);
+                System.Guid guid = LerGuidRecuperacao(id) ?? System.Guid.Empty;
                 
                 if (appUsuario.ListarTodos().Where(x => x.SenhaGuid == guid).Count() == 0)
                 {
@@ -176,6 +179,8 @@ namespace Web.Areas.CMS.Controllers
         {
 
             string bloResult = "";
+            if (SessionPersister.Account == null)
+                return Json("false", JsonRequestBehavior.AllowGet);
             tb_Usuario objUser = appUsuario.ListarPorId(id);
             string currentPasswordHash = CustomPrincipal.CreatePasswordHash(senhaAtual, objUser.SaltKey);
             

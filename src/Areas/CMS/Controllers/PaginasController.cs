@@ -66,6 +66,9 @@ namespace Web.Areas.CMS.Controllers
         [HttpGet]
         public JsonResult SetIdioma(string idioma, string limpar)
         {
+            if (Security.SessionPersister.Account == null)
+                return Json("false", JsonRequestBehavior.AllowGet);
+
             if (limpar.ToLower() == "true")
             {
                 try
@@ -160,20 +163,21 @@ namespace Web.Areas.CMS.Controllers
                 if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
 
                 System.IO.File.Create(path).Close();
-                TextWriter textWriter = System.IO.File.AppendText(path);
-
-                if (opcao == "categoria")
+                using (TextWriter textWriter = System.IO.File.AppendText(path))
                 {
-                    var v = RenderRazorViewToString("~/Views/produto_categoria/Index.cshtml", categoria);
-                    textWriter.WriteLine(v);
-                }
-                else if (opcao == "produto")
-                {
-                    var v = RenderRazorViewToString("~/Views/produto_detalhes/Index.cshtml", produto);
-                    textWriter.WriteLine(v);
-                }
+                    if (opcao == "categoria")
+                    {
+                        var v = RenderRazorViewToString("~/Views/produto_categoria/Index.cshtml", categoria);
+                        textWriter.WriteLine(v);
+                    }
+                    else if (opcao == "produto")
+                    {
+                        var v = RenderRazorViewToString("~/Views/produto_detalhes/Index.cshtml", produto);
+                        textWriter.WriteLine(v);
+                    }
 
-                textWriter.Close();
+                    textWriter.Close();
+                }
                 return true;
             }
             catch

@@ -76,6 +76,9 @@ namespace Web.Areas.CMS.Controllers
 
         public ActionResult Cadastro(string id)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             if (!string.IsNullOrEmpty(id))
             {
                 var item = appProduto.ListarPorId(id);
@@ -105,6 +108,9 @@ namespace Web.Areas.CMS.Controllers
         [ValidateInput(false)]
         public ActionResult Cadastro(tb_Produto item, HttpPostedFileBase file, HttpPostedFileBase file2)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             if (ModelState.IsValid)
             {
                 if (appProduto.ListarTodos().Count(x => x.Nome.ToLower() == item.Nome.ToLower() && !item.Deletado && x.ProdutoID != item.ProdutoID) > 0)
@@ -156,8 +162,13 @@ namespace Web.Areas.CMS.Controllers
             return View(item);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Excluir(string id)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             var item = appProduto.ListarPorId(id);
             appProduto.Excluir(item);
 
@@ -170,7 +181,7 @@ namespace Web.Areas.CMS.Controllers
         public JsonResult AlterarOrdemLista(int produtoID, int ordem)
         {
             bool ret = false;
-            if ((produtoID > 0) && (ordem > 0))
+            if (Security.SessionPersister.Account != null && (produtoID > 0) && (ordem > 0))
             {
                 var item = appProduto.ListarPorId(produtoID.ToString());
                 if (item.Ordem != ordem)
@@ -190,7 +201,7 @@ namespace Web.Areas.CMS.Controllers
         public JsonResult AlterarPublicadoLista(int produtoID, bool publicado)
         {
             bool ret = false;
-            if (produtoID > 0)
+            if (Security.SessionPersister.Account != null && produtoID > 0)
             {
                 var item = appProduto.ListarPorId(produtoID.ToString());
                 item.Publicado = publicado;
@@ -208,6 +219,9 @@ namespace Web.Areas.CMS.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult AdicionarImagem(tb_Produto produto, HttpPostedFileBase fileImage, FormCollection collection)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             TempData["RetornoMensagem"] = "";
             TempData["RetornoAcao"] = "Imagem";
 
@@ -233,8 +247,13 @@ namespace Web.Areas.CMS.Controllers
             return RedirectToAction("Cadastro", "Produto", new { id = produto.ProdutoID });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ExcluirImagem(string id, int produtoID)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             TempData["RetornoAcao"] = "Imagem";
 
             var item = appProdutoImagem.ListarPorId(id);
@@ -254,7 +273,7 @@ namespace Web.Areas.CMS.Controllers
         public JsonResult AlterarOrdemImagem(int produtoImagemID, int produtoID, int ordem)
         {
             bool ret = false;
-            if ((produtoImagemID > 0) && (ordem > 0))
+            if (Security.SessionPersister.Account != null && (produtoImagemID > 0) && (ordem > 0))
             {
                 var item = appProdutoImagem.ListarPorId(produtoImagemID.ToString());
                 item.Ordem = ordem;
@@ -275,6 +294,9 @@ namespace Web.Areas.CMS.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult AdicionarProdutoRelacionado(tb_Produto produto, FormCollection collection)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             int relacaoProdutoid = Convert.ToInt32(collection[2]);
 
             TempData["RetornoMensagem"] = "";
@@ -296,8 +318,13 @@ namespace Web.Areas.CMS.Controllers
             return RedirectToAction("Cadastro", "Produto", new { id = produto.ProdutoID });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ExcluirProdutoRelacionado(string id, int produtoID)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             TempData["RetornoAcao"] = "ProdutoRelacionado";
 
             var prodRel = appProdutoRelacionado.ListarPorId(id);
@@ -306,6 +333,13 @@ namespace Web.Areas.CMS.Controllers
             appLog.GerarLog("Deletou", prodRel, Security.SessionPersister.Account.UsuarioID);
 
             return RedirectToAction("Cadastro", "Produto", new { id = produtoID });
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                contexto.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

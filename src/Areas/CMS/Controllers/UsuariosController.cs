@@ -40,7 +40,7 @@ namespace Web.Areas.CMS.Controllers
                     if (!string.IsNullOrEmpty(dt1) && !string.IsNullOrEmpty(dt2))
                     {
                         DateTime dataInicio = Convert.ToDateTime(dt1).Date;
-                        DateTime dataFim = Convert.ToDateTime(dt2).Date.AddHours(23).AddMinutes(59);
+                        DateTime dataFim = Convert.ToDateTime(dt2).Date.AddDays(1).AddTicks(-1);
                         
                         dados = dados.Where(x => x.DataCriacao >= dataInicio && x.DataCriacao <= dataFim);
                     }
@@ -53,7 +53,7 @@ namespace Web.Areas.CMS.Controllers
                     //PERIODO 1 = false; PERIODO 2 = true;
                     else if (!string.IsNullOrEmpty(dt2))
                     {
-                        DateTime dataFim = Convert.ToDateTime(dt2).Date.AddHours(23).AddMinutes(59);
+                        DateTime dataFim = Convert.ToDateTime(dt2).Date.AddDays(1).AddTicks(-1);
                         dados = dados.Where(x => x.DataCriacao <= dataFim);
                     }
 
@@ -84,6 +84,9 @@ namespace Web.Areas.CMS.Controllers
         
         public ActionResult Cadastro(string id)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             tb_Usuario usuario = new tb_Usuario();
             usuario.UsuarioID = 0;
             usuario.UsuarioTipoID = 1;
@@ -104,6 +107,9 @@ namespace Web.Areas.CMS.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Cadastro(tb_Usuario usuario, FormCollection formC)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             usuario.UsuarioTipoID = 1;
             ModelState.Remove("TipoID");
             if (ModelState.IsValid)
@@ -159,6 +165,8 @@ namespace Web.Areas.CMS.Controllers
                     }
                     else
                     {
+                        if (usuario.PasswordHash != appUsuario.ListarPorId(usuario.UsuarioID.ToString()).PasswordHash)
+                            usuario.PasswordHash = Security.CustomPrincipal.CreatePasswordHash(usuario.PasswordHash, usuario.SaltKey);
                         appUsuario.Salvar(usuario);
 
                         appLog.GerarLog("Atualizou", usuario, Security.SessionPersister.Account.UsuarioID);
@@ -170,8 +178,13 @@ namespace Web.Areas.CMS.Controllers
             return View(usuario);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Excluir(string id)
         {
+            if (Security.SessionPersister.Account == null)
+                return Redirect("/CMS");
+
             var item = appUsuario.ListarPorId(id);
             appUsuario.Excluir(item);
 
