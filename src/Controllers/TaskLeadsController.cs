@@ -44,10 +44,10 @@ namespace Web.Controllers
                     ct.NomeConversao = conversao;
                     ct.DataCriacao = DateTime.Now;
 
+                    Guid guid = Guid.Parse(guidH);
+
                     int ids = appContatoPopupBlogDashboard.SalvarRetorno(ct);
 
-
-                    Guid guid = Guid.Parse(guidH);
 
                     Dominio.tb_Rastreamento rastrear = new Dominio.tb_Rastreamento();
                     rastrear.Guid = guid;
@@ -168,9 +168,9 @@ namespace Web.Controllers
                 ct.Email = email;
                 ct.DataCriacao = DateTime.Now;
 
-                appNewsletterBlog.Salvar(ct);
-
                 Guid guid = Guid.Parse(guidH);
+
+                appNewsletterBlog.Salvar(ct);
 
                 Dominio.tb_Rastreamento rastrear = new Dominio.tb_Rastreamento();
                 rastrear.Guid = guid;
@@ -206,5 +206,11 @@ namespace Web.Controllers
             return Json(retorno, JsonRequestBehavior.AllowGet);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                contexto.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

@@ -48,7 +48,7 @@ namespace Web.Controllers
                 foreach (var item in newRegister)
                 {
                     string campo = item.Split(',')[0];
-                    string value = item.Split(',')[1];
+                    string value = item.Split(new[] { ',' }, 2)[1];
 
                     if (campo.ToLower() == "origem")
                     {
@@ -74,7 +74,7 @@ namespace Web.Controllers
                         if (value.Contains("-"))
                         {
                             string pagina = (value.Split('-')[0]).Substring(0, (value.Split('-')[0]).Length - 1);
-                            obj.Acao = System.Text.RegularExpressions.Regex.Replace(value, pagina + " - ", "");
+                            obj.Acao = System.Text.RegularExpressions.Regex.Replace(value, System.Text.RegularExpressions.Regex.Escape(pagina) + " - ", "");
                             obj.Pagina = (value.Split('-')[0]).Substring(0, (value.Split('-')[0]).Length - 1);
                         }
                         else if (value.Contains("Menu"))
@@ -127,11 +127,11 @@ namespace Web.Controllers
                     ct.Nome = nome;
                     ct.Email = email;
 
-                    ids = appContatoPopup.SalvarRetorno(ct);
-
                     Guid uniqueId = Guid.Empty;
 
                     uniqueId = Guid.Parse(guid);
+
+                    ids = appContatoPopup.SalvarRetorno(ct);
 
                     string set = "UPDATE tb_Rastreamento SET Email = {0}, Nome = {1}, PopupContatoID = {2} WHERE Guid = {3} AND (Email IS NULL "+
                         " OR Email = '')";
@@ -230,9 +230,9 @@ namespace Web.Controllers
                 }
                 return Json("deu" + "=" + ids, JsonRequestBehavior.AllowGet);
             }
-            catch (Exception ex)
+            catch
             {
-                return Json(ex.ToString(), JsonRequestBehavior.AllowGet);
+                return Json("false", JsonRequestBehavior.AllowGet);
             }
         }
 
@@ -403,6 +403,13 @@ namespace Web.Controllers
 
                 return Json("false", JsonRequestBehavior.AllowGet);
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                contexto.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

@@ -60,6 +60,9 @@ namespace Web.Tests
             Assert.Equal("\"deu=0\"", Chamar("/home/GravaPopup", "email", email, "telefone", "1199", "empresa", "ACME", "guid", guid, "idRetorno", id.ToString()));
             Assert.Equal("ACME", Site.Sql("SELECT string_agg(empresa, ',') FROM tb_contatopopup WHERE email = @p0 AND telefone = '1199'", email));
             Assert.NotNull(Site.Email("To: " + recebedor, "Telefone: 1199", email));
+
+            Assert.Equal(Json("false"), Chamar("/home/GravaPopup", "nome", "Lead", "email", "x" + email, "guid", "ruim"));
+            Assert.Null(Site.Sql("SELECT 1 FROM tb_contatopopup WHERE email = @p0", "x" + email));
         }
 
         [Fact]
@@ -109,6 +112,7 @@ namespace Web.Tests
             Assert.Equal(Json("deu=0"), Chamar("/TaskLeads/TaskLeads", "nome", "B", "email", email, "conversao", "Ebook", "guidH", guid));
             Assert.Equal(2L, Site.Sql("SELECT count(*) FROM tb_rastreamento WHERE guid = @p0::uuid AND pagina = 'Blog'", guid));
             Assert.Equal(Json("nao=0"), Chamar("/TaskLeads/TaskLeads", "nome", "B", "email", "x" + email, "conversao", "Ebook", "guidH", "ruim"));
+            Assert.Null(Site.Sql("SELECT 1 FROM tb_contatopopupblog WHERE email = @p0", "x" + email));
 
             Assert.Equal(Json("sim"), Chamar("/TaskLeads/TaskLeituraBlog", "guid", guid, "nome", "", "email", "", "titulo", "Post 1"));
             Assert.Equal(1L, Site.Sql("SELECT count(*) FROM tb_rastreamento WHERE guid = @p0::uuid AND acao = 'Leu post Post 1'", guid));
