@@ -143,7 +143,7 @@ namespace Web.Areas.CMS.Controllers
             string bloTopo = appEmailTemplate.ListarPorId(EmailTemplateID).TopoDownloadID.HasValue ? appEmailTemplate.ListarPorId(EmailTemplateID).TopoDownloadID.ToString() : "";
             string bloRodape = appEmailTemplate.ListarPorId(EmailTemplateID).RodapeDownloadID.HasValue ? appEmailTemplate.ListarPorId(EmailTemplateID).RodapeDownloadID.ToString() : "";
 
-            string _tmpStr = System.Configuration.ConfigurationManager.AppSettings["UrlSite"];
+            string urlSite = ConfigurationManager.AppSettings["UrlSite"];
 
             string outStr = "";
             if (bloTopo == "" && bloRodape == "")
@@ -152,15 +152,15 @@ namespace Web.Areas.CMS.Controllers
             }
             else if (bloTopo != "" && bloRodape == "")
             {
-                outStr = string.Format("{0},{1}", (_tmpStr + appDownload.ListarPorId(bloTopo).Diretorio), "");
+                outStr = string.Format("{0},{1}", (urlSite + appDownload.ListarPorId(bloTopo).Diretorio), "");
             }
             else if (bloTopo == "" && bloRodape != "")
             {
-                outStr = string.Format("{0},{1}", "", (_tmpStr + appDownload.ListarPorId(bloRodape).Diretorio));
+                outStr = string.Format("{0},{1}", "", (urlSite + appDownload.ListarPorId(bloRodape).Diretorio));
             }
             else
             {
-                outStr = string.Format("{0},{1}", (_tmpStr + appDownload.ListarPorId(bloTopo).Diretorio), (_tmpStr + appDownload.ListarPorId(bloRodape).Diretorio));
+                outStr = string.Format("{0},{1}", (urlSite + appDownload.ListarPorId(bloTopo).Diretorio), (urlSite + appDownload.ListarPorId(bloRodape).Diretorio));
             }
 
             outStr = outStr.Replace("http://", "http:///");

@@ -88,13 +88,13 @@ namespace Web.Areas.CMS.Controllers
                 tb_EmailEnvio objEmailEnvio = new EmailEnvioRepositorioEF().ListarTodos().OrderByDescending(x => x.tb_EmailTipo.Any(y => y.EmailTipoID == 1)).FirstOrDefault();
                 ConfigEmailType objConfigEmail = new EmailEnvioRepositorioEF().RetornaDadosSmtpId(objEmailEnvio.EmailEnvioID);
 
-                string _tmpStr = ConfigurationManager.AppSettings["UrlSite"];
+                string urlSite = ConfigurationManager.AppSettings["UrlSite"];
                 Guid guid = new Library().CreateGuidByUserID(objUsuario.UsuarioID.ToString());
                     
                 string bodyEmail = "Olá," + "<br />";
                 bodyEmail = bodyEmail + "Você solicitou a recuperação de senha de seu cadastro na " + ConfigurationManager.AppSettings["SiteName"] + "<br />";
                 bodyEmail = bodyEmail + "Seu e-mail de cadastro é " + email + "<br /><br />";
-                bodyEmail += "Para cadastrar uma nova senha de acesso " + @"<a href='" + _tmpStr + "/CMS/MinhaConta/EsqueciSenha/guid=" + Convert.ToString(guid) + @"'>clique aqui</a>." + "<br /><br />";
+                bodyEmail += "Para cadastrar uma nova senha de acesso " + @"<a href='" + urlSite + "/CMS/MinhaConta/EsqueciSenha/guid=" + Convert.ToString(guid) + @"'>clique aqui</a>." + "<br /><br />";
                 bodyEmail += "Atenciosamente.";
 
                 emailResult = Library.SendMail(objConfigEmail, objConfigEmail.Email, objUsuario.Email, null, null, "Recuperação de senha", bodyEmail, null, false);
