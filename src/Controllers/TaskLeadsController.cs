@@ -12,12 +12,12 @@ namespace Web.Controllers
     {
         readonly RepositorioEF.Contexto contexto;
         readonly RastreamentoRepositorioEF appRastreamento;
-        readonly ContatoPopupBlogRepositorioEF appContatoPopupBlogDashboard;
+        readonly ContatoPopupBlogRepositorioEF appContatoPopupBlog;
         readonly NewsletterBlogRepositorioEF appNewsletterBlog;
 
         public TaskLeadsController()
         {
-            this.appContatoPopupBlogDashboard = new ContatoPopupBlogRepositorioEF();
+            this.appContatoPopupBlog = new ContatoPopupBlogRepositorioEF();
             this.contexto = new RepositorioEF.Contexto();
             this.appRastreamento = new RastreamentoRepositorioEF();
             this.appNewsletterBlog = new NewsletterBlogRepositorioEF();
@@ -35,7 +35,7 @@ namespace Web.Controllers
             string retorno = "";
             try
             {
-                if (appContatoPopupBlogDashboard.ListarTodos().Where(x => x.Email == email).Count() == 0)
+                if (appContatoPopupBlog.ListarTodos().Where(x => x.Email == email).Count() == 0)
                 {
                     Dominio.tb_ContatoPopupBlog ct = new Dominio.tb_ContatoPopupBlog();
 
@@ -46,7 +46,7 @@ namespace Web.Controllers
 
                     Guid guid = Guid.Parse(guidH);
 
-                    int ids = appContatoPopupBlogDashboard.SalvarRetorno(ct);
+                    int ids = appContatoPopupBlog.SalvarRetorno(ct);
 
 
                     Dominio.tb_Rastreamento rastrear = new Dominio.tb_Rastreamento();
