@@ -41,10 +41,6 @@ namespace Web.Controllers
 
                 Dominio.tb_Rastreamento obj = new Dominio.tb_Rastreamento();
 
-                string email = "";
-                string nome = "";
-                Guid guid = Guid.Empty;
-
                 foreach (var item in newRegister)
                 {
                     string campo = item.Split(',')[0];
@@ -57,17 +53,14 @@ namespace Web.Controllers
                     else if (campo.ToLower() == "guid")
                     {
                         obj.Guid = Guid.Parse(value);
-                        guid = Guid.Parse(value);
                     }
                     else if (campo.ToLower() == "email")
                     {
                         obj.Email = value;
-                        email = value;
                     }
                     else if (campo.ToLower() == "nome")
                     {
                         obj.Nome = value;
-                        nome = value;
                     }
                     else if (campo.ToLower() == "acao")
                     {
@@ -127,9 +120,7 @@ namespace Web.Controllers
                     ct.Nome = nome;
                     ct.Email = email;
 
-                    Guid uniqueId = Guid.Empty;
-
-                    uniqueId = Guid.Parse(guid);
+                    Guid uniqueId = Guid.Parse(guid);
 
                     ids = appContatoPopup.SalvarRetorno(ct);
 
@@ -145,7 +136,7 @@ namespace Web.Controllers
                     //Envia Email
                     bool enviado = false;
 
-                    ConfigEmailType configEmailWeb = new ConfigEmailType();
+                    ConfigEmailType configEmailWeb;
 
                     var listaEmailsWeb = new EmailRecebimentoRepositorioEF().EmailsRecebimentoSend(4, out configEmailWeb);
 
@@ -181,10 +172,10 @@ namespace Web.Controllers
                     {
                         if (!string.IsNullOrEmpty(email))
                         {
-                            var envit = contexto.ContatoPopup.Where(x => x.Email == email);
-                            if (envit.Count() > 0)
+                            var contatosEmail = contexto.ContatoPopup.Where(x => x.Email == email);
+                            if (contatosEmail.Count() > 0)
                             {
-                                tb_ContatoPopup retornoEmail = envit.FirstOrDefault();
+                                tb_ContatoPopup retornoEmail = contatosEmail.FirstOrDefault();
 
                                 retornoEmail.Telefone = telefone;
                                 retornoEmail.Empresa = empresa;
@@ -215,7 +206,7 @@ namespace Web.Controllers
                     //Envia Email
                     bool enviado = false;
 
-                    ConfigEmailType configEmail = new ConfigEmailType();
+                    ConfigEmailType configEmail;
 
                     var listaEmails = new EmailRecebimentoRepositorioEF().EmailsRecebimentoSend(4, out configEmail);
 
@@ -296,7 +287,7 @@ namespace Web.Controllers
                 //Envia Email
                 bool enviado = false;
 
-                ConfigEmailType configEmail = new ConfigEmailType();
+                ConfigEmailType configEmail;
 
                 var listaEmails = new EmailRecebimentoRepositorioEF().EmailsRecebimentoSend(2, out configEmail);
 
@@ -370,7 +361,7 @@ namespace Web.Controllers
                 //Envia Email
                 bool enviado = false;
 
-                ConfigEmailType configEmail = new ConfigEmailType();
+                ConfigEmailType configEmail;
 
                 var listaEmails = new EmailRecebimentoRepositorioEF().EmailsRecebimentoSend(3, out configEmail);
 

@@ -118,7 +118,6 @@ namespace Web.Areas.CMS.Controllers
 
             tb_Usuario usuario = new tb_Usuario();
             string id = collection["UsuarioID"];
-            string senhaAtual = collection["SenhaAtual"];
             string senhaNova = collection["NovaSenha"];
             string senhaConfirmacao = collection["ConfirmaSenha"];
 
@@ -129,8 +128,6 @@ namespace Web.Areas.CMS.Controllers
             {
                 return Redirect("/");
             }
-            string currentPasswordHash = CustomPrincipal.CreatePasswordHash(senhaAtual, objUser.SaltKey);
-            
             if (senhaNova == senhaConfirmacao)
             {
                 if (senhaNova.Trim().Length >= 6)
